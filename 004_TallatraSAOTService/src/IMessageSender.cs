@@ -1,0 +1,63 @@
+using System;
+using System.ServiceModel;
+using Tallatra.SAOT.Object;
+
+namespace Tallatra.SAOT.Service
+{
+	[Flags]
+	public enum MessageDestination { Default = 0, WCF = 1, Database = 2, Email = 4 };
+
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
+	public class MessageSender : IMessageSender
+	{
+
+		IMessageSenderCallBack _CallBack;
+		string ServiceName = string.Empty;
+
+		public MessageSender()
+		{
+		}
+
+		public void Init(string address)
+		{
+			ServiceName = address;
+			_CallBack = OperationContext.Current.GetCallbackChannel<IMessageSenderCallBack>();
+			EventEngine.MessageSending += new EventHandler<Message>(Tool_MessageSending);
+			EventEngine.HeartBeatEvent += new EventHandler(Tool_HeartBeatEvent);
+		}
+
+		void Tool_HeartBeatEvent(object sender, EventArgs e)
+		{
+			try
+			{
+				_CallBack.SendHeartBeat(ServiceName);
+			}
+			catch (Exception ex)
+			{
+				if (ex as CommunicationObjectAbortedException != null)
+				{
+					EventEngine.HeartBeatEvent -= new EventHandler(Tool_HeartBeatEvent);
+				}
+			}
+		}
+
+		void Tool_MessageSending(object sender, Message e)
+		{
+			try
+			{
+				e.ServiceName = ServiceName;
+				this._CallBack.SendMessage(e);
+			}
+			catch (Exception ex)
+			{
+				if (ex as CommunicationObjectAbortedException != null)
+				{
+					EventEngine.MessageSending -= new EventHandler<Message>(Tool_MessageSending);
+				}
+			}
+
+
+
+		}
+	}
+}
