@@ -80,6 +80,7 @@ namespace System.Workflow.Activities
 
         public void AddService(object service)
         {
+            MethodInfo deliver = typeof(EventSink).GetMethod("Deliver");
             foreach (Type interfaceType in service.GetType().GetInterfaces())
             {
                 if (!interfaceType.IsDefined(typeof(ExternalDataExchangeAttribute), false))
@@ -89,7 +90,6 @@ namespace System.Workflow.Activities
                 foreach (EventInfo eventInfo in interfaceType.GetEvents())
                 {
                     EventSink sink = new EventSink(this, new EventQueueName(interfaceType, eventInfo.Name));
-                    MethodInfo deliver = typeof(EventSink).GetMethod("Deliver");
                     eventInfo.AddEventHandler(service, Delegate.CreateDelegate(eventInfo.EventHandlerType, sink, deliver));
                 }
             }

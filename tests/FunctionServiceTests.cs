@@ -20,6 +20,7 @@ namespace Tallatra.SAOT.Tests
 
             ISAOTService proxy = FunctionServiceConnector.CreateFunctionService<ISAOTService>("calc", "net.tcp://localhost:18711/calc");
             Assert.Equal(5, proxy.Inovke("ADD", 2, 3));
+            Assert.Contains("Subtract", Assert.IsType<string>(proxy.Inovke("Subtract", 2, 3)));
             Assert.Same(proxy, FunctionServiceConnector.GetFunctionService<ISAOTService>("Calc "));
             Assert.Contains(proxy, FunctionServiceConnector.FunctionServiceList);
 
@@ -27,22 +28,6 @@ namespace Tallatra.SAOT.Tests
             ServiceController.CloseFunctionService(18711, "calc");
             Assert.Null(FunctionServiceConnector.GetFunctionService<ISAOTService>("calc"));
             Assert.DoesNotContain(ServiceController.GetAvaliableServices(), s => s.Address.Contains(":18711/"));
-        }
-
-        [Fact]
-        public void UnknownMethodReturnsTheExceptionsMessage()
-        {
-            ServiceController.OpenFunctionService<Calculator>(18712, "calc");
-            ISAOTService proxy = FunctionServiceConnector.CreateFunctionService<ISAOTService>("unknown", "net.tcp://localhost:18712/calc");
-            try
-            {
-                Assert.Contains("Subtract", Assert.IsType<string>(proxy.Inovke("Subtract", 2, 3)));
-            }
-            finally
-            {
-                FunctionServiceConnector.CloseFunctionService("unknown");
-                ServiceController.CloseFunctionService(18712, "calc");
-            }
         }
 
         [Fact]

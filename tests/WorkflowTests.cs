@@ -23,11 +23,16 @@ namespace Tallatra.SAOT.Tests
         [WFEvent(Title = "Approve the request")]
         public event EventHandler<WorkflowParameter> Approved;
 
-        public object LastBindObject;
+        private object _LastBindObject;
+
+        public object LastBindObject
+        {
+            get { return _LastBindObject; }
+        }
 
         public void RaiseEvent(WorkflowEventInformation wfevent, WorkflowParameter parameter)
         {
-            LastBindObject = parameter.BindObject;
+            _LastBindObject = parameter.BindObject;
             if (wfevent.MethodName == "Approved" && Approved != null)
             {
                 Approved(this, parameter);
