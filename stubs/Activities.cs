@@ -43,11 +43,6 @@ namespace System.Workflow.Activities
             _MethodName = operation;
         }
 
-        public Type InterfaceType
-        {
-            get { return _InterfaceType; }
-        }
-
         public string MethodName
         {
             get { return _MethodName; }
@@ -141,10 +136,6 @@ namespace System.Workflow.Activities
     /// </summary>
     public class EventDrivenActivity : CompositeActivity
     {
-        public EventDrivenActivity()
-        {
-        }
-
         public EventDrivenActivity(string name) : base(name)
         {
         }

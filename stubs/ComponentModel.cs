@@ -20,7 +20,6 @@ namespace System.Workflow.ComponentModel
         public string Name
         {
             get { return _Name; }
-            set { _Name = value; }
         }
     }
 
