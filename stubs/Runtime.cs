@@ -6,19 +6,25 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;
+using System.Workflow.Runtime.Hosting;
 
 namespace System.Workflow.Runtime
 {
     public class WorkflowRuntime
     {
         private Dictionary<Guid, WorkflowInstance> _Instances = new Dictionary<Guid, WorkflowInstance>();
+        private bool _IsStarted;
 
         /// <summary>
         /// Only an ExternalDataExchangeService needs the runtime; other services are accepted as
-        /// they are.
+        /// they are. As in WF3, a persistence service is refused once the runtime has started.
         /// </summary>
         public void AddService(object service)
         {
+            if (_IsStarted && service is SqlWorkflowPersistenceService)
+            {
+                throw new InvalidOperationException("A persistence service cannot be added to a started runtime");
+            }
             ExternalDataExchangeService exchangeService = service as ExternalDataExchangeService;
             if (exchangeService != null)
             {
@@ -31,6 +37,12 @@ namespace System.Workflow.Runtime
         /// </summary>
         public void StartRuntime()
         {
+            _IsStarted = true;
+        }
+
+        public void StopRuntime()
+        {
+            _IsStarted = false;
         }
 
         /// <summary>

@@ -93,6 +93,9 @@ namespace Tallatra.SAOT.Tests
             Manager.RaiseEvent(approve, new WorkflowParameter(id));
             Assert.Equal("Approved", Manager.GetStateName(id));
             Assert.Empty(Manager.GetAvailableEvents(id));
+
+            ProcessManager persisted = new ProcessManager(new ApprovalService(), FlowAssembly, "Initial Catalog=WorkflowStore;Integrated Security=True");
+            Assert.Equal("Waiting", persisted.GetStateName(persisted.CreateWorkflow(typeof(ApprovalFlow).FullName, null)));
         }
 
         [Fact]

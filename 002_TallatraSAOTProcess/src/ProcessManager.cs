@@ -84,12 +84,12 @@ namespace Tallatra.SAOT.Process
             this.Runtime.AddService(exchangeService);
             exchangeService.AddService(this.MyDataService);
 
-            Runtime.StartRuntime();
-
             AssemblyName = assemblyName;
-            // The assembly is loaded after the runtime starts; if loading fails, the constructor
-            // throws with the runtime left running.
+            // The assembly is loaded before the runtime starts; if loading fails, the constructor
+            // throws with no runtime left running.
             WorkflowsAssembly = System.Reflection.Assembly.Load(AssemblyName);
+
+            Runtime.StartRuntime();
         }
 
         /// <summary>
@@ -104,8 +104,11 @@ namespace Tallatra.SAOT.Process
             // instance ownership duration, and instances with expired timers are polled every two
             // minutes.
             SqlWorkflowPersistenceService service = new SqlWorkflowPersistenceService(persistenceconnstring, true, TimeSpan.MaxValue, new TimeSpan(0, 2, 0));
-            // This service is added after the base constructor has already started the runtime.
+            // The base constructor has already started the runtime, and a persistence service can
+            // only be added to a stopped one.
+            this.Runtime.StopRuntime();
             this.Runtime.AddService(service);
+            this.Runtime.StartRuntime();
         }
 
         /// <summary>
