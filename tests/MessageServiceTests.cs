@@ -30,6 +30,10 @@ namespace Tallatra.SAOT.Tests
                 ServiceController.CloseMessageService(18721, "watch");
             }
             Assert.Null(MessageDistributor.GetMessageService("watch"));
+
+            // The closed client's session stops taking messages: none is stamped with its name.
+            MessageBox box = new MessageBox("GONE") { Name = "gone", MessageEnable = true };
+            Assert.True(Pump.Until(() => { Message message = new Message(); box.SendMessage(message); return message.ServiceName == null; }, 5));
         }
 
         [Fact]

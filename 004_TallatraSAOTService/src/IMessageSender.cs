@@ -34,9 +34,10 @@ namespace Tallatra.SAOT.Service
 			}
 			catch (Exception ex)
 			{
-				if (ex as CommunicationObjectAbortedException != null)
+				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
 				{
 					EventEngine.HeartBeatEvent -= new EventHandler(Tool_HeartBeatEvent);
+					EventEngine.MessageSending -= new EventHandler<Message>(Tool_MessageSending);
 				}
 			}
 		}
@@ -50,8 +51,9 @@ namespace Tallatra.SAOT.Service
 			}
 			catch (Exception ex)
 			{
-				if (ex as CommunicationObjectAbortedException != null)
+				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
 				{
+					EventEngine.HeartBeatEvent -= new EventHandler(Tool_HeartBeatEvent);
 					EventEngine.MessageSending -= new EventHandler<Message>(Tool_MessageSending);
 				}
 			}
