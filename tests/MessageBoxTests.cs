@@ -85,9 +85,7 @@ namespace Tallatra.SAOT.Tests
         {
             bool mailed = false, after = false;
             Exception error = null;
-            // EventEngine logs a failed step's message to the console; a failure it cannot log
-            // leaves the step.
-            EventHandler<Message> onSaving = (sender, e) => { throw new UnprintableException(); };
+            EventHandler<Message> onSaving = (sender, e) => { throw new InvalidOperationException("not saved"); };
             EventHandler<Message> onMailing = (sender, e) => mailed = true;
             MessageBox.MessageHandle onAfter = e => after = true;
             MessageBox.MessageErrHandle onError = (e, exception) => error = exception;
@@ -109,14 +107,6 @@ namespace Tallatra.SAOT.Tests
             Assert.IsType<InvalidOperationException>(error);
             Assert.False(mailed);
             Assert.False(after);
-        }
-
-        private class UnprintableException : Exception
-        {
-            public override string Message
-            {
-                get { throw new InvalidOperationException("no message"); }
-            }
         }
     }
 }

@@ -41,6 +41,7 @@ namespace Tallatra.SAOT.Service
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
+					throw;
 				}
 			}
 		}
@@ -56,6 +57,7 @@ namespace Tallatra.SAOT.Service
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
+					throw;
 				}
 			}
 		}
@@ -71,6 +73,7 @@ namespace Tallatra.SAOT.Service
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
+					throw;
 				}
 			}
 		}
