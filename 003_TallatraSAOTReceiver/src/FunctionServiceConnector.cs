@@ -176,6 +176,8 @@ namespace Tallatra.SAOT.Receiver
                     var binding = new NetTcpBinding("TCPBinding");
                     var address = new EndpointAddress(proxy.RegisterPath);
                     proxy.RegisterTime = DateTime.Now;
+                    if (proxy.RegisterProxy != null && proxy.RegisterProxy.State == CommunicationState.Faulted)
+                        proxy.RegisterProxy.Abort();
                     proxy.RegisterProxy = new ServiceProxy(binding, address);
                     proxy.RegisterProxy.Open();
 
@@ -212,6 +214,10 @@ namespace Tallatra.SAOT.Receiver
                 {
                     FunctionServiceClients.Remove(p);
                 }
+            }
+            else
+            {
+                FunctionServiceClients.Remove(p);
             }
         }
     }

@@ -92,7 +92,7 @@ namespace Tallatra.SAOT.Receiver
             ServerConnectionChecker.Tick += ServerConnectionChecker_Elapsed;
             ServerConnectionChecker.Start();
             ServiceName = endpointpath;
-            Address = address+ "Message";
+            Address = address == string.Empty ? address : address + "Message";
             Refresh();
         }
 
