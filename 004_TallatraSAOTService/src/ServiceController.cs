@@ -37,7 +37,15 @@ namespace Tallatra.SAOT.Service
 			serviceHost.AddServiceEndpoint(typeof(ISAOTService), binding, address);
 			serviceHost.Opened += new EventHandler(ServiceProviderHost_Opened);
 			serviceHost.Faulted += new EventHandler(ServiceProviderHost_Faulted);
-			serviceHost.Open();
+			try
+			{
+				serviceHost.Open();
+			}
+			catch
+			{
+				serviceHost.Abort();
+				throw;
+			}
 			ServiceHosts.Add(new ServiceStruct { ServiceKey = key, Address = address, ServiceHost = serviceHost });
 		}
 
@@ -50,7 +58,10 @@ namespace Tallatra.SAOT.Service
 			{
 				item.ServiceHost.Opened -= new EventHandler(ServiceProviderHost_Opened);
 				item.ServiceHost.Faulted -= new EventHandler(ServiceProviderHost_Faulted);
-				item.ServiceHost.Close();
+				if (item.ServiceHost.State == CommunicationState.Faulted)
+					item.ServiceHost.Abort();
+				else
+					item.ServiceHost.Close();
 				ServiceHosts.Remove(item);
 			}
 			else
@@ -68,7 +79,15 @@ namespace Tallatra.SAOT.Service
 			serviceHost.Opened += new EventHandler(MessageSenderHost_Opened);
 			serviceHost.Faulted += new EventHandler(MessageSenderHost_Faulted);
 			serviceHost.UnknownMessageReceived += new EventHandler<UnknownMessageReceivedEventArgs>(MessageSenderHost_UnknownMessageReceived);
-			serviceHost.Open();
+			try
+			{
+				serviceHost.Open();
+			}
+			catch
+			{
+				serviceHost.Abort();
+				throw;
+			}
 			MessageHosts.Add(new ServiceStruct { ServiceKey = key, Address = address, ServiceHost = serviceHost });
 		}
 
@@ -82,7 +101,10 @@ namespace Tallatra.SAOT.Service
 				item.ServiceHost.Opened -= new EventHandler(MessageSenderHost_Opened);
 				item.ServiceHost.Faulted -= new EventHandler(MessageSenderHost_Faulted);
 				item.ServiceHost.UnknownMessageReceived -= new EventHandler<UnknownMessageReceivedEventArgs>(MessageSenderHost_UnknownMessageReceived);
-				item.ServiceHost.Close();
+				if (item.ServiceHost.State == CommunicationState.Faulted)
+					item.ServiceHost.Abort();
+				else
+					item.ServiceHost.Close();
 				MessageHosts.Remove(item);
 			}
 			else
@@ -115,12 +137,18 @@ namespace Tallatra.SAOT.Service
 
 		public static void CloseFunctionService()
 		{
-			ServiceProviderHost.Close();
+			if (ServiceProviderHost.State == CommunicationState.Faulted)
+				ServiceProviderHost.Abort();
+			else
+				ServiceProviderHost.Close();
 		}
 
 		public static void CloseMessageService()
 		{
-			MessageSenderHost.Close();
+			if (MessageSenderHost.State == CommunicationState.Faulted)
+				MessageSenderHost.Abort();
+			else
+				MessageSenderHost.Close();
 		}
 
 		public static ServiceStruct[] GetAvaliableServices()
