@@ -84,23 +84,23 @@ namespace Tallatra.SAOT.Receiver
             private set;
         }
 
-        private MessageDistributor(string endpointpath,string address)
+        private MessageDistributor(string servicename,string address)
         {
             //創建服務端鏈接檢查器
             ServerConnectionChecker = new System.Windows.Forms.Timer();
             ServerConnectionChecker.Interval = 10000;
-            ServerConnectionChecker.Tick += ServerConnectionChecker_Elapsed;
+            ServerConnectionChecker.Tick += ServerConnectionChecker_Tick;
             ServerConnectionChecker.Start();
-            ServiceName = endpointpath;
+            ServiceName = servicename;
             Address = address == string.Empty ? address : address + "Message";
             Refresh();
         }
 
-        private MessageDistributor(string endpointpath):this(endpointpath,string.Empty)
+        private MessageDistributor(string servicename):this(servicename,string.Empty)
         {
         }
 
-        private void ServerConnectionChecker_Elapsed(object sender, EventArgs e)
+        private void ServerConnectionChecker_Tick(object sender, EventArgs e)
         {
             switch (_ServerConnected)
             {

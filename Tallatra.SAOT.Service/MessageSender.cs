@@ -22,11 +22,11 @@ namespace Tallatra.SAOT.Service
 		{
 			ServiceName = address;
 			_CallBack = OperationContext.Current.GetCallbackChannel<IMessageSenderCallBack>();
-			EventEngine.MessageSending += new EventHandler<Message>(Tool_MessageSending);
-			EventEngine.HeartBeatEvent += new EventHandler(Tool_HeartBeatEvent);
+			EventEngine.MessageSending += new EventHandler<Message>(EventEngine_MessageSending);
+			EventEngine.HeartBeatEvent += new EventHandler(EventEngine_HeartBeatEvent);
 		}
 
-		void Tool_HeartBeatEvent(object sender, EventArgs e)
+		void EventEngine_HeartBeatEvent(object sender, EventArgs e)
 		{
 			try
 			{
@@ -36,13 +36,13 @@ namespace Tallatra.SAOT.Service
 			{
 				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
 				{
-					EventEngine.HeartBeatEvent -= new EventHandler(Tool_HeartBeatEvent);
-					EventEngine.MessageSending -= new EventHandler<Message>(Tool_MessageSending);
+					EventEngine.HeartBeatEvent -= new EventHandler(EventEngine_HeartBeatEvent);
+					EventEngine.MessageSending -= new EventHandler<Message>(EventEngine_MessageSending);
 				}
 			}
 		}
 
-		void Tool_MessageSending(object sender, Message e)
+		void EventEngine_MessageSending(object sender, Message e)
 		{
 			try
 			{
@@ -53,8 +53,8 @@ namespace Tallatra.SAOT.Service
 			{
 				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
 				{
-					EventEngine.HeartBeatEvent -= new EventHandler(Tool_HeartBeatEvent);
-					EventEngine.MessageSending -= new EventHandler<Message>(Tool_MessageSending);
+					EventEngine.HeartBeatEvent -= new EventHandler(EventEngine_HeartBeatEvent);
+					EventEngine.MessageSending -= new EventHandler<Message>(EventEngine_MessageSending);
 				}
 			}
 
