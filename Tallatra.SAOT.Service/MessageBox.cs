@@ -112,8 +112,7 @@ namespace Tallatra.SAOT.Service
 		{
 			try
 			{
-				MessageBox messagebox = MessageBoxes.SingleOrDefault(item => item.FunctionCode == functionCode);
-				return messagebox;
+				return MessageBoxes.SingleOrDefault(item => item.FunctionCode == functionCode);
 			}
 			catch
 			{

@@ -34,7 +34,7 @@ namespace Tallatra.SAOT.Service
 			}
 			catch (Exception ex)
 			{
-				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
+				if (ex is CommunicationException || ex is ObjectDisposedException || ex is TimeoutException)
 				{
 					EventEngine.HeartBeatEvent -= new EventHandler(EventEngine_HeartBeatEvent);
 					EventEngine.MessageSending -= new EventHandler<Message>(EventEngine_MessageSending);
@@ -51,7 +51,7 @@ namespace Tallatra.SAOT.Service
 			}
 			catch (Exception ex)
 			{
-				if (ex as CommunicationException != null || ex as ObjectDisposedException != null || ex as TimeoutException != null)
+				if (ex is CommunicationException || ex is ObjectDisposedException || ex is TimeoutException)
 				{
 					EventEngine.HeartBeatEvent -= new EventHandler(EventEngine_HeartBeatEvent);
 					EventEngine.MessageSending -= new EventHandler<Message>(EventEngine_MessageSending);

@@ -14,8 +14,7 @@ namespace Tallatra.SAOT.Service
 		{
 			try
 			{
-				object result = typeof(T).InvokeMember(methodname, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase, null, null, args);
-				return result;
+				return typeof(T).InvokeMember(methodname, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase, null, null, args);
 			}
 			catch (Exception ex)
 			{
